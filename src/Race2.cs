@@ -22,7 +22,7 @@ namespace Race2
 {
     public class Dist2KMConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             // A null value yields the boolean false rather than a number.
             if (value == null)
@@ -35,7 +35,7 @@ namespace Race2
             }          
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
                 return false;
@@ -50,7 +50,7 @@ namespace Race2
 
     public class Deceleration2KMConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
                 return false;
@@ -62,7 +62,7 @@ namespace Race2
             }
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
                 return false;           
@@ -79,11 +79,32 @@ namespace Race2
 
     public partial class Race2Page : ContentPage
     {
-        public Race2Page()
-        {
-            InitializeComponent();
-            System.Diagnostics.Debug.WriteLine("new test start");
-        }
+        private CachedImage BgImage;
+        private Label SpeedValue1;
+        private Label SpeedUnitValue1;
+        private Label TopSpeedValue1;
+        private Label TopSpeedUnitValue1;
+        private Label GpsZero;
+        private StackLayout GpsBoxView;
+        private BoxView GpsBar;
+        private Label GpsHundret;
+        private Frame Timer1Frame;
+        private Grid Timer1Grid;
+        private Label Timer1Time;
+        private Label Timer1TimeUnit;
+        private Label Timer1Distance;
+        private Label Timer1DistanceUnit;
+        private Label Timer1Type;
+        private Frame Timer2Frame;
+        private Grid Timer2Grid;
+        private Label Timer2Time;
+        private Label Timer2TimeUnit;
+        private Label Timer2Distance;
+        private Label Timer2DistanceUnit;
+        private Label Timer2Type;
+        private Button resetButton;
+        private Button saveButton;
+        private AdMobView Advertisement;
 
         /// <summary>
         /// Builds the whole page in code and assigns every named control field. Any use of those

@@ -16,7 +16,7 @@ namespace Race2
         {
             // Time-type timers always show the live driven distance, whether they are running or
             // stopped.
-            if (Timer1.Type == Type.Time)
+            if (Timer1.Type == Type.Speed)
             {
                 if (Timer1.IsRunning())
                     Timer1Time.Text = Math.Round(Timer1.GetElapsedMillis() / 1000.0, 1).ToString("####0.0", CultureInfo.InvariantCulture);
@@ -95,7 +95,7 @@ namespace Race2
             // Timer2 is optional, and every use of it checks for null.
             if (Timer2 != null)
             {
-                if (Timer2.Type == Type.Time)
+                if (Timer2.Type == Type.Speed)
                 {
                     if (Timer2.IsRunning())
                         Timer2Time.Text = Math.Round(Timer2.GetElapsedMillis() / 1000.0, 1).ToString("####0.0", CultureInfo.InvariantCulture);
@@ -235,7 +235,7 @@ namespace Race2
             // A speed run starts when the floored speed crosses StartSpeed upward between two
             // updates, with the same idle, never-run and 3-second warm-up rules. Comparing floored
             // values means 49.9 still counts as 49.
-            if (Stoptimer.Type == Type.Time && Math.Floor(currentSpeed) > Stoptimer.StartSpeed && Math.Floor(lastSpeed) <= Stoptimer.StartSpeed&& !Stoptimer.IsRunning() && Stoptimer.ElapsedMillis < 1 && clock.ElapsedMilliseconds > 3000)
+            if (Stoptimer.Type == Type.Speed && Math.Floor(currentSpeed) > Stoptimer.StartSpeed && Math.Floor(lastSpeed) <= Stoptimer.StartSpeed&& !Stoptimer.IsRunning() && Stoptimer.ElapsedMillis < 1 && clock.ElapsedMilliseconds > 3000)
             {
                 datetime = DateTime.Now.ToUniversalTime();
                 if (Stoptimer.StartSpeed > 1)
@@ -263,7 +263,7 @@ namespace Race2
 
             // Below 0.5 the speed is treated as standing still, so neither the stop check nor the
             // reset check runs.
-            if (Stoptimer.Type == Type.Time && Stoptimer.IsRunning() && currentSpeed > 0.5)
+            if (Stoptimer.Type == Type.Speed && Stoptimer.IsRunning() && currentSpeed > 0.5)
             {
                 if (currentSpeed >= Stoptimer.EndSpeed)
                 {

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using Plugin.DeviceMotion;
 using System;
 using System.Threading;
 using Xamarin.Essentials;
@@ -114,7 +113,7 @@ namespace Race2
             {
                 // Flat-earth approximation with 111.3 km per degree; the longitude span is scaled
                 // by the cosine of the latitude, and the result is converted to metres.
-                var dLong = (111.3 * Math.Cos(Lat / 0.01745)) * (Long - LastLong);
+                var dLong = (111.3 * Math.Cos(Lat * 0.01745)) * (Long - LastLong);
                 var dLat = (111.3) * (Lat - LastLat);
                 return Math.Sqrt((dLong * dLong) + (dLat * dLat)) * 1000;
             }

@@ -14,6 +14,35 @@ namespace Race2
 {
 	public partial class SettingsPage : ContentPage
 	{
+        public SettingsPage()
+        {
+            InitializeComponent();
+
+            App.Highlight = 3;
+
+            // A Label has no Clicked event, so one tap recognizer serves every value that
+            // TapRecognized tells apart by its sender.
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += TapRecognized;
+            View[] tappableViews =
+            {
+                Timer1TypeValue, Timer1RangeValue, Timer1RangeUnit, Timer1DistanceRangeValue,
+                Timer1StartValue, Timer1StartUnit, Timer1EndValue, Timer1EndUnit, Timer1DistanceValue, Timer1DistanceUnit,
+                Timer2TypeValue, Timer2RangeValue, Timer2RangeUnit, Timer2DistanceRangeValue,
+                Timer2StartValue, Timer2StartUnit, Timer2EndValue, Timer2EndUnit, Timer2DistanceValue, Timer2DistanceUnit,
+                UnitValue, InfoButton, ExportLabel, ImportLabel
+            };
+            foreach (View view in tappableViews)
+            {
+                view.GestureRecognizers.Add(tapGestureRecognizer);
+            }
+
+            SetTimer1Views();
+            SetTimer2Views();
+            SetUnitViews();
+            SetSoundSwitch();
+        }
+
         async void TapRecognized(object s, EventArgs e)
         {
             var sender = (View)s;

@@ -5,6 +5,46 @@ namespace Race2
 {
     public partial class ShowRunDetailsPage : ContentPage
     {
+        private CachedImage BgImage;
+        private Label NameValue;
+        private Label DateTimeValue;
+        private Label Timer1Headline;
+        private Label StartSpeed1Value;
+        private Label EndSpeed1Value;
+        private Label SpeedUnit1Value;
+        private StackLayout Timer1SpeedRange;
+        private Label Distance1Value;
+        private Label DistanceUnit1Value;
+        private StackLayout Timer1DistanceRange;
+        private Label Time1Value;
+        private Label GpsQuality1Value;
+        private Label Timer1EndDistanceValue;
+        private Label Timer1EndDistanceUnit;
+        private StackLayout Timer1EndDistance;
+        private Label Timer1TopSpeedValue;
+        private Label Timer1TopSpeedUnit;
+        private StackLayout Timer1TopSpeed;
+        private Frame Timer1;
+        private Label Timer2Headline;
+        private Label StartSpeed2Value;
+        private Label EndSpeed2Value;
+        private Label SpeedUnit2Value;
+        private StackLayout Timer2SpeedRange;
+        private Label Distance2Value;
+        private Label DistanceUnit2Value;
+        private StackLayout Timer2DistanceRange;
+        private Label Time2Value;
+        private Label GpsQuality2Value;
+        private Label Timer2EndDistanceValue;
+        private Label Timer2EndDistanceUnit;
+        private StackLayout Timer2EndDistance;
+        private Label Timer2TopSpeedValue;
+        private Label Timer2TopSpeedUnit;
+        private StackLayout Timer2TopSpeed;
+        private Frame Timer2;
+        private CachedImage DeleteButton;
+        private AdMobView Advertisement;
+
         /// <summary>
         /// Builds the page in code; range rows start hidden until shown elsewhere.
         /// </summary>

@@ -37,7 +37,7 @@ namespace Race2
 				Timer1.IsVisible = true;
 			}
 
-			if(App.LastRun.Type1 == RunType.speed)
+			if(App.LastRun.Type1 == Type.Speed)
 			{
 				Timer1SpeedRange.IsVisible = true;
 				Timer1DistanceRange.IsVisible = false;
@@ -150,7 +150,7 @@ namespace Race2
 				Timer2.IsVisible = true;
 			}
 
-			if (App.LastRun.Type2 == RunType.speed)
+			if (App.LastRun.Type2 == Type.Speed)
 			{
 				Timer2SpeedRange.IsVisible = true;
 				Timer2DistanceRange.IsVisible = false;

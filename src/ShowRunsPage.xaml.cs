@@ -119,7 +119,7 @@ namespace Race2
 
             if (run.Time1 > 0.1 && run.Time2 > 0.1)
             {
-                if (run.Type1 == Run.MeasurementType.Speed)
+                if (run.Type1 == Type.Speed)
                 {
                     // Times are rounded to one decimal and always use a dot, so 4.26 s shows as
                     // "4.3s". When both times are present, a newline separates the two lines.
@@ -159,7 +159,7 @@ namespace Race2
 
                 // next line
 
-                if (run.Type2 == Run.MeasurementType.Speed)
+                if (run.Type2 == Type.Speed)
                 {
                     run.DisplayTimer = run.DisplayTimer + run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
@@ -192,7 +192,7 @@ namespace Race2
             }
             else if (run.Time1 > 0.1 && run.Time2 < 0.1)
             {
-                if (run.Type1 == Run.MeasurementType.Speed)
+                if (run.Type1 == Type.Speed)
                 {
                     run.DisplayTimer = run.StartSpeed1.ToString() + " - " + run.EndSpeed1.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time1, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
@@ -225,7 +225,7 @@ namespace Race2
             }
             else if (run.Time1 < 0.1 && run.Time2 > 0.1)
             {
-                if (run.Type2 == Run.MeasurementType.Speed)
+                if (run.Type2 == Type.Speed)
                 {
                     run.DisplayTimer = run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
