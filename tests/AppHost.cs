@@ -32,8 +32,12 @@ namespace Race2.Tests
         public List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
         public List<ActionSheetArguments> Sheets { get; } = new List<ActionSheetArguments>();
 
-        public AppHost(string culture, string dataFolder = null)
+        /// <summary>
+        /// Starts the app; the notice popup of the first start is left out unless asked for.
+        /// </summary>
+        public AppHost(string culture, string dataFolder = null, bool notice = false)
         {
+            App.advise = !notice;
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "race2-test-" + Guid.NewGuid().ToString("N"));
             PublicFolder = Path.Combine(DataFolder, "public");
             while (PopupNavigation.PopupStack.Count > 0)
@@ -82,6 +86,10 @@ namespace Race2.Tests
 
         public T Invoke<T>(Func<T> func)
         {
+            if (Environment.CurrentManagedThreadId == Loop.ThreadId)
+            {
+                return func();
+            }
             var result = new TaskCompletionSource<T>();
             Loop.Post(s =>
             {
@@ -96,7 +104,7 @@ namespace Race2.Tests
             }, null);
             if (!result.Task.Wait(TimeSpan.FromSeconds(10)))
             {
-                throw new TimeoutException("The main loop did not answer.", Loop.Error);
+                throw new TimeoutException("The main loop did not answer. " + Loop.Error, Loop.Error);
             }
             return result.Task.Result;
         }
@@ -168,8 +176,15 @@ namespace Race2.Tests
             return (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
         }
 
+        /// <summary>
+        /// Closes the app's window: the page shown disappears, then the loop ends.
+        /// </summary>
         public void Dispose()
         {
+            if (!Loop.HasQuit)
+            {
+                Invoke(() => App.main.Detail.SendDisappearing());
+            }
             Loop.Quit();
             Assert.Null(Loop.Error);
         }

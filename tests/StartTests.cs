@@ -11,8 +11,7 @@ namespace Race2.Tests
         [Fact]
         public void FirstStartInMilesShowsTheRacePageAndTheNotice()
         {
-            App.advise = false;
-            using (var host = new AppHost("en-US"))
+            using (var host = new AppHost("en-US", notice: true))
             {
                 Assert.IsType<Race2Page>(host.CurrentPage);
                 Assert.Equal("mi", host.Property("Unit"));
