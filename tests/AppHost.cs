@@ -44,7 +44,7 @@ namespace Race2.Tests
             {
                 PopupNavigation.PopAsync();
             }
-            var thread = new Thread(Loop.Run) { IsBackground = true, CurrentCulture = new CultureInfo(culture) };
+            var thread = new Thread(Loop.Run) { IsBackground = true, CurrentCulture = new CultureInfo(culture), CurrentUICulture = new CultureInfo(culture) };
             thread.Start();
             App = Invoke(() =>
             {
