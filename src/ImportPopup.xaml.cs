@@ -98,8 +98,8 @@ namespace Race2
                             {
                                 var cts = new CancellationTokenSource();
                                 CancellationToken ct = cts.Token;
-                                // The animation checks the token every 500 ms. It stops only after
-                                // cts.Cancel below runs, at most one tick later.
+                                // The animation checks the token every 500 ms and stops once
+                                // cts.Cancel below runs.
                                 Task.Run(async () =>
                                 {
                                     string[] statusTexts = { "Import running...  ", "Import running ... ", "Import running  ..." };
@@ -111,6 +111,12 @@ namespace Race2
                                         // text.
                                         Device.BeginInvokeOnMainThread(() =>
                                         {
+                                            // A tick that runs after the import has ended must
+                                            // not overwrite its result.
+                                            if (ct.IsCancellationRequested)
+                                            {
+                                                return;
+                                            }
                                             Status.Text = statusTexts[animationCounter];
                                             animationCounter++;
                                             if (animationCounter > 2)
