@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading;
+using Plugin.Geolocator;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -42,6 +43,13 @@ namespace Race2.Tests
                 Assert.Equal("100", host.Property("Timer2Start"));
                 Assert.Equal("200", host.Property("Timer2End"));
                 Assert.Equal("0 - 100 km/h", AppHost.View<Label>(host.CurrentPage, "Timer1Type").Text);
+
+                // Going to the background stops the GPS updates; coming back restarts them.
+                host.WaitFor(() => CrossGeolocator.Current.IsListening);
+                host.Sleep();
+                Assert.False(CrossGeolocator.Current.IsListening);
+                host.Invoke(() => host.App.SendResume());
+                host.WaitFor(() => CrossGeolocator.Current.IsListening);
             }
         }
 
