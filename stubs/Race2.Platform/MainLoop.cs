@@ -34,20 +34,6 @@ namespace Race2.Platform
             }
         }
 
-        public override void Send(SendOrPostCallback callback, object state)
-        {
-            if (Environment.CurrentManagedThreadId == ThreadId)
-            {
-                callback(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(s => { try { callback(s); } finally { done.Set(); } }, state);
-                done.Wait();
-            }
-        }
-
         public override SynchronizationContext CreateCopy()
         {
             return this;
