@@ -82,7 +82,7 @@ namespace Race2.Tests
             {
                 host.Choose("RunsLabel");
                 Assert.IsType<ShowRunsPage>(host.CurrentPage);
-                var detail = (NavigationPage)host.App.MainPage.GetType().GetProperty("Detail").GetValue(host.App.MainPage);
+                var detail = (NavigationPage)host.Invoke(() => App.main.Detail);
                 Assert.Equal(Color.LightGray, detail.BarBackgroundColor);
                 Assert.Equal(Color.Black, detail.BarTextColor);
                 Assert.False(host.Invoke(() => App.main.IsPresented));
