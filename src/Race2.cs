@@ -56,9 +56,9 @@ namespace Race2
                 return false;
             else
             {
-                // Multiplies by 0.2237, so 10 gives 2.237. This matches metres per second to miles
+                // Multiplies by 2.237, so 10 gives 22.37. This matches metres per second to miles
                 // per hour.
-                return (double)value * 0.2237;
+                return (double)value * 2.237;
             }
         }
 
@@ -72,7 +72,7 @@ namespace Race2
 
                 // Inverse of Convert. Dividing by the same factor makes a round trip return the
                 // input.
-                return kmh / 0.2237;
+                return kmh / 2.237;
             }
         }
     }

@@ -14,8 +14,8 @@ namespace Race2.Tests
             Assert.Equal(false, distance.Convert(null, typeof(double), null, CultureInfo.InvariantCulture));
 
             var speed = new Deceleration2KMConverter();
-            Assert.Equal(2.237, (double)speed.Convert(10.0, typeof(double), null, CultureInfo.InvariantCulture), 6);
-            Assert.Equal(10.0, (double)speed.ConvertBack(2.237, typeof(double), null, CultureInfo.InvariantCulture), 6);
+            Assert.Equal(22.37, (double)speed.Convert(10.0, typeof(double), null, CultureInfo.InvariantCulture), 6);
+            Assert.Equal(10.0, (double)speed.ConvertBack(22.37, typeof(double), null, CultureInfo.InvariantCulture), 6);
             Assert.Equal(false, speed.ConvertBack(null, typeof(double), null, CultureInfo.InvariantCulture));
         }
     }
