@@ -71,8 +71,9 @@ namespace Race2
         }
 
         /// <summary>
-        /// Only en-US, en-GB and en-CA get miles with 0–60 and 60–120; every other culture gets
-        /// kilometres with 0–100 and 100–200.
+        /// Only en-US, en-GB and en-CA get miles with 0–60 and the quarter mile (timer 2 keeps
+        /// 60–120 for a switch to Speed); every other culture gets kilometres with 0–100 and
+        /// 100–200.
         /// </summary>
         protected void SetDefaultTimers()
         {
@@ -131,6 +132,7 @@ namespace Race2
             // Restart requesting for location updates.
             if (locationServiceWasRunning)
             {
+                locationServiceWasRunning = false;
                 await locationService.StartRequestingLocations();
             }
         }

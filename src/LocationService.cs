@@ -63,8 +63,8 @@ namespace Race2
                     var Started = false;
                     CrossGeolocator.Current.DesiredAccuracy = 1;
                     // Starting the listener can throw or fail silently, so it retries every 500 ms
-                    // until IsListening reports true, with no retry limit.
-                    while (!Started)
+                    // until IsListening reports true or StopRequestingLocations ends the requests.
+                    while (!Started && running)
                     {
                         try
                         {
@@ -188,10 +188,13 @@ namespace Race2
         {
             tokenSourceManual = new CancellationTokenSource();
             tokenManual = tokenSourceManual.Token;
+            // The loop keeps its own token, so a later start that replaces tokenManual does not
+            // keep this loop running after its stop.
+            CancellationToken token = tokenManual;
 
             Task.Run(async () =>
             {
-                while (!tokenManual.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     try
                     {
@@ -210,7 +213,7 @@ namespace Race2
                     await Task.Delay(500);
                 }
                 return;
-            }, tokenManual);
+            }, token);
         }
 
         private void CrossGeolocatorPositionChanged(object sender, Plugin.Geolocator.Abstractions.PositionEventArgs e)

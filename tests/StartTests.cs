@@ -50,6 +50,14 @@ namespace Race2.Tests
                 Assert.False(CrossGeolocator.Current.IsListening);
                 host.Invoke(() => host.App.SendResume());
                 host.WaitFor(() => CrossGeolocator.Current.IsListening);
+
+                // Once the race page is left, a later sleep and resume leave them off.
+                host.Choose("SettingsLabel");
+                Assert.False(CrossGeolocator.Current.IsListening);
+                host.Sleep();
+                host.Invoke(() => host.App.SendResume());
+                Thread.Sleep(500);
+                Assert.False(CrossGeolocator.Current.IsListening);
             }
         }
 
