@@ -169,7 +169,7 @@ namespace Race2
                 Stoptimer.GpsUpdate((double)position.Accuracy, position.Latitude, position.Longitude);
 
             // This is only reached once the driven distance has reached EndDistance, so distleft
-            // is zero or negative and timeleft measures the overshoot past the target.
+            // is zero or negative and timeleft measures the overshoot past the target in seconds.
             if (Stoptimer.IsRunning() && Stoptimer.Type == Type.Distance && Stoptimer.EndDistance <= Stoptimer.GetDrivenDistance())
             {                
                 double distleft = Stoptimer.EndDistance - Stoptimer.GetDrivenDistance();
@@ -178,10 +178,11 @@ namespace Race2
                 {
                     // If speed changed by less than 0.1 between updates, the overshoot time is
                     // distance over constant speed. Dividing by 3.6 turns km/h into m/s, so 36
-                    // km/h is 10 m/s.
+                    // km/h is 10 m/s. Otherwise acc is the acceleration in m/s² and timeleft
+                    // solves overshoot = v * t - acc / 2 * t² for the time since the finish.
                     if (Math.Abs(currentSpeed - lastSpeed) < 0.1)
                     {
-                        timeleft = distleft / (currentSpeed / 3.6);
+                        timeleft = -distleft / (currentSpeed / 3.6);
                         realTopSpeed = currentSpeed;
                     }
                     else
@@ -189,9 +190,9 @@ namespace Race2
                         if (currentSpeed < lastSpeed)
                             acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
                         else
-                            acc = (lastSpeed - currentSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
-                        timeleft = (-currentSpeed + Math.Sqrt(currentSpeed / 3.6 * (currentSpeed / 3.6) - 4 * (acc / 2) * distleft)) / acc;
-                        realTopSpeed = currentSpeed - acc * (timeleft / 1000.0) * 3.6;
+                            acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
+                        timeleft = (currentSpeed / 3.6 - Math.Sqrt(currentSpeed / 3.6 * (currentSpeed / 3.6) + 4 * (acc / 2) * distleft)) / acc;
+                        realTopSpeed = currentSpeed - acc * timeleft * 3.6;
                     }
                 }
                 else
@@ -199,7 +200,7 @@ namespace Race2
                     // In imperial mode, 2.23694 turns mph into m/s, so 22.37 mph is about 10 m/s.
                     if (Math.Abs(currentSpeed - lastSpeed) < 0.1)
                     {                        
-                        timeleft = distleft / (currentSpeed / 2.23694);
+                        timeleft = -distleft / (currentSpeed / 2.23694);
                         realTopSpeed = currentSpeed;
                     }
                     else
@@ -207,15 +208,15 @@ namespace Race2
                         if (currentSpeed < lastSpeed)
                             acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
                         else
-                            acc = (lastSpeed - currentSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
-                        timeleft = (-currentSpeed + Math.Sqrt(currentSpeed / 2.23694 * (currentSpeed / 2.23694) - 4 * (acc / 2) * distleft)) / acc;
-                        realTopSpeed = currentSpeed - acc * (timeleft / 1000.0) * 2.23694;
+                            acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
+                        timeleft = (currentSpeed / 2.23694 - Math.Sqrt(currentSpeed / 2.23694 * (currentSpeed / 2.23694) + 4 * (acc / 2) * distleft)) / acc;
+                        realTopSpeed = currentSpeed - acc * timeleft * 2.23694;
                     }
                 }
 
                 // Truncates toward zero, so a fractional millisecond is dropped before it is
                 // passed to Stop.
-                long ms = (long)timeleft;
+                long ms = (long)(timeleft * 1000);
                 Stoptimer.Stop(position.Altitude, ms, realTopSpeed, 0);
             }
 
@@ -238,7 +239,7 @@ namespace Race2
             if (Stoptimer.Type == Type.Speed && Math.Floor(currentSpeed) > Stoptimer.StartSpeed && Math.Floor(lastSpeed) <= Stoptimer.StartSpeed&& !Stoptimer.IsRunning() && Stoptimer.ElapsedMillis < 1 && clock.ElapsedMilliseconds > 3000)
             {
                 datetime = DateTime.Now.ToUniversalTime();
-                if (Stoptimer.StartSpeed > 1)
+                if (Stoptimer.StartSpeed >= 1)
                 {
                     // Speed change per millisecond, so dividing a speed difference by it gives
                     // milliseconds. For example, going from 48 to 52 over 500 ms gives 0.008 per
@@ -278,8 +279,10 @@ namespace Race2
                         acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
                     else
                         acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
-                        // calculate the part of the last segment when we were exactly at EndSpeed
-                    double distance = Stoptimer.GetDrivenDistance() - (acc / 2 * (newelapsedmillis / 1000.0) * (newelapsedmillis / 1000.0));
+                        // calculate the part of the last segment when we were exactly at EndSpeed:
+                        // since then the car covered EndSpeed (in m/s) * t + acc / 2 * t²
+                    double endSpeed = Stoptimer.EndSpeed / (string.Compare((string)Xamarin.Forms.Application.Current.Properties["Unit"], "km") == 0 ? 3.6 : 2.23694);
+                    double distance = Stoptimer.GetDrivenDistance() - (endSpeed * (newelapsedmillis / 1000.0)) - (acc / 2 * (newelapsedmillis / 1000.0) * (newelapsedmillis / 1000.0));
 
                     // stop timer and record last timestamp
                     Stoptimer.Stop(position.Altitude, newelapsedmillis, 0, distance);

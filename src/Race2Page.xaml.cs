@@ -302,9 +302,11 @@ namespace Race2
             base.OnAppearing();
 
             // Restarting the clock here, not only in the constructor, resets the 2 s startup guard
-            // and the elapsed times used for motion detection.
+            // and the elapsed times used for motion detection; the last fix's clock time goes
+            // back with it.
             clock.Reset();
             clock.Start();
+            lastClockMilliseconds = 0;
 
             // Handlers are attached here and detached in OnDisappearing, so repeated appearances
             // do not stack duplicate subscriptions.

@@ -53,9 +53,10 @@ namespace Race2.Tests
         }
 
         /// <summary>
-        /// A jolt of the accelerometer, then a fix every 100 ms of a car accelerating from rest.
+        /// A jolt of the accelerometer, then a fix every 100 ms of a car accelerating from rest,
+        /// but for none in the 0.9 s from gapFrom on.
         /// </summary>
-        private static void Accelerate(AppHost host, double acceleration, double seconds)
+        private static void Accelerate(AppHost host, double acceleration, double seconds, double gapFrom)
         {
             Motion(host, 13);
             var clock = Stopwatch.StartNew();
@@ -63,7 +64,10 @@ namespace Race2.Tests
             {
                 Thread.Sleep(100);
                 double t = clock.Elapsed.TotalSeconds;
-                Fix(acceleration * t, acceleration * t * t / 2);
+                if (t < gapFrom || t >= gapFrom + 0.9)
+                {
+                    Fix(acceleration * t, acceleration * t * t / 2);
+                }
             }
             Thread.Sleep(200);
         }
@@ -93,8 +97,8 @@ namespace Race2.Tests
                 Assert.Equal("0.0", Text(host, page, "Timer1Time"));
                 Assert.False(host.Invoke(() => saveButton.IsEnabled));
 
-                // 0-100 km/h in 4 s.
-                Accelerate(host, 100 / 3.6 / 4, 4.4);
+                // 0-100 km/h in 4 s (55.6 m), the first fix past it some 0.2 s later.
+                Accelerate(host, 100 / 3.6 / 4, 4.4, 3.3);
                 Assert.InRange(Seconds(host, page, "Timer1Time"), 3.7, 4.3);
                 Assert.InRange(int.Parse(Text(host, page, "TopSpeedValue1")), 105, 115);
                 Assert.Equal(100, host.Invoke(() => AppHost.View<BoxView>(page, "GpsBar").WidthRequest));
@@ -128,6 +132,7 @@ namespace Race2.Tests
                 Assert.Equal(Type.Speed, run.Type1);
                 Assert.Equal(100, run.EndSpeed1);
                 Assert.InRange(run.Time1, 3.7, 4.3);
+                Assert.InRange(run.EndDistance1, 53, 58);
                 Assert.Equal(run.Name, Text(host, host.CurrentPage, "NameValue"));
             }
         }
@@ -140,14 +145,16 @@ namespace Race2.Tests
                 Page page = host.CurrentPage;
                 StandStill(host, 3500);
 
-                // 1/4 mile (402 m) at 10 m/s² takes 8.97 s; 60 mph comes after 2.68 s.
-                Accelerate(host, 10, 9.3);
+                // 1/4 mile (402 m) at 10 m/s² takes 8.97 s, at 200.6 mph; 60 mph comes after
+                // 2.68 s. The first fix past the finish comes some 0.4 s later.
+                Accelerate(host, 10, 9.7, 8.5);
                 Assert.InRange(Seconds(host, page, "Timer1Time"), 2.4, 3.0);
-                Assert.InRange(Seconds(host, page, "Timer2Time"), 8.7, 9.3);
+                Assert.InRange(Seconds(host, page, "Timer2Time"), 8.7, 9.2);
                 Assert.Equal("1/4 mi", Text(host, page, "Timer2Distance"));
 
                 // Cancel closes the name popup and stores nothing; Reset clears the timers.
                 host.Press(AppHost.View<Button>(page, "saveButton"));
+                Assert.InRange(host.Invoke(() => App.LastRun.EndSpeed2), 197, 204);
                 var popup = (EnterRunNamePopupPage)PopupNavigation.PopupStack.Single();
                 host.Press(AppHost.View<Button>(popup, "ButtonCancel"));
                 Assert.Empty(PopupNavigation.PopupStack);
@@ -155,6 +162,16 @@ namespace Race2.Tests
                 host.Press(AppHost.View<Button>(page, "resetButton"));
                 Assert.Equal("0.0", Text(host, page, "Timer1Time"));
                 Assert.Equal("0.0", Text(host, page, "Timer2Time"));
+
+                // Shown again after it was left at speed, the page takes the standstill fixes
+                // once its 2 s start has passed.
+                host.Invoke(() =>
+                {
+                    page.SendDisappearing();
+                    page.SendAppearing();
+                });
+                StandStill(host, 3500);
+                Assert.Equal("0", Text(host, page, "SpeedValue1"));
             }
         }
     }
