@@ -129,14 +129,20 @@ namespace Race2
                                 }, ct);
                                 // The search recurses through the whole public folder. Any folder
                                 // that throws aborts the entire import and leads to the permission
-                                // message in the catch.
-                                fileList = GetFiles(rootPath, "GPSRaceTimer_Backup_*.csv");
-                                foundFiles = fileList.Count;
-                                foreach (string file in fileList)
+                                // message in the catch; the animation stops in either case.
+                                try
                                 {
-                                    importedRuns += ImportRunsFromFile(file);
+                                    fileList = GetFiles(rootPath, "GPSRaceTimer_Backup_*.csv");
+                                    foundFiles = fileList.Count;
+                                    foreach (string file in fileList)
+                                    {
+                                        importedRuns += ImportRunsFromFile(file);
+                                    }
                                 }
-                                cts.Cancel();
+                                finally
+                                {
+                                    cts.Cancel();
+                                }
                             });
                         }
                     }

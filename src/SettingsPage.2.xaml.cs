@@ -59,9 +59,10 @@ namespace Race2
                 Timer1DistanceLayout.IsVisible = false;
                 Timer1SpeedRange.IsVisible = true;
                 // The custom start and end rows stay hidden unless the stored pair matches no
-                // preset.
+                // preset, and the range unit shows unless it does.
                 Timer1SpeedStartLayout.IsVisible = false;
                 Timer1SpeedEndLayout.IsVisible = false;
+                Timer1RangeUnit.IsVisible = true;
                 //set default values for first timer
                 if (string.Compare((string)Application.Current.Properties["Unit"], "km") == 0)
                 {
@@ -216,6 +217,7 @@ namespace Race2
                     Timer2SpeedRange.IsVisible = true;
                     Timer2SpeedStartLayout.IsVisible = false;
                     Timer2SpeedEndLayout.IsVisible = false;
+                    Timer2RangeUnit.IsVisible = true;
                     //set default values for second timer
                     if (string.Compare((string)Application.Current.Properties["Unit"], "km") == 0)
                     {

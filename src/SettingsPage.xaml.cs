@@ -169,7 +169,9 @@ namespace Race2
             else if(sender == Timer1StartValue || sender == Timer1StartUnit)
             {
                 var result = await DisplayActionSheet("Timer 1 start speed:", null, null, "0", "5", "10", "20", "30","40", "50", "60", "70", "80", "90", "100", "110", "120", "130", "140", "150", "160", "170", "180", "190", "200", "210", "220", "230", "240", "250");
-                Application.Current.Properties["Timer1Start"] = result;
+                // A sheet dismissed without a choice gives null, which keeps the stored value; the
+                // same holds for the other speed and distance sheets below.
+                Application.Current.Properties["Timer1Start"] = result ?? Application.Current.Properties["Timer1Start"];
                 // Both values are read back as integers, so Start and End must always hold
                 // whole-number strings.
                 int start = Int32.Parse((string)Application.Current.Properties["Timer1Start"]);
@@ -186,7 +188,7 @@ namespace Race2
             else if(sender == Timer1EndValue || sender == Timer1EndUnit)
             {
                 var result = await DisplayActionSheet("Timer 1 end speed:", null, null, "10", "20", "30","40", "50", "60", "70", "80", "90", "100", "110", "120", "130", "140", "150", "160", "170", "180", "190", "200", "210", "220", "230", "240", "250", "260", "270", "280", "290", "300", "310", "320", "330","340", "350");
-                Application.Current.Properties["Timer1End"] = result;
+                Application.Current.Properties["Timer1End"] = result ?? Application.Current.Properties["Timer1End"];
                 int end = Int32.Parse((string)Application.Current.Properties["Timer1End"]);
                 int start = Int32.Parse((string)Application.Current.Properties["Timer1Start"]);
                 // When End is not above Start, Start is pulled down to 10 below End. For example,
@@ -205,7 +207,7 @@ namespace Race2
                 var result = await DisplayActionSheet("Timer 1 distance:", null, null, "0.1", "0.2", "0.3","0.4", "0.5", "0.6", "0.7", "0.8", "0.9", "1.0", "1.1", "1.2", "1.3", "1.4", "1.5", "1.6", "1.7", "1.8", "1.9", "2.0");
                 // The chosen value is stored as picked, with a decimal point. The unit switch
                 // parses it with the invariant culture.
-                Application.Current.Properties["Timer1Distance"] = result;
+                Application.Current.Properties["Timer1Distance"] = result ?? Application.Current.Properties["Timer1Distance"];
 
                 SetTimer1Views();
             }
@@ -319,7 +321,7 @@ namespace Race2
             else if (sender == Timer2StartValue || sender == Timer2StartUnit)
             {
                 var result = await DisplayActionSheet("Timer 2 start speed:", null, null, "0", "5", "10", "20", "30", "40", "50", "60", "70", "80", "90", "100", "110", "120", "130", "140", "150", "160", "170", "180", "190", "200", "210", "220", "230", "240", "250");
-                Application.Current.Properties["Timer2Start"] = result;
+                Application.Current.Properties["Timer2Start"] = result ?? Application.Current.Properties["Timer2Start"];
                 int start = Int32.Parse((string)Application.Current.Properties["Timer2Start"]);
                 int end = Int32.Parse((string)Application.Current.Properties["Timer2End"]);
                 // Same ordering rule as timer 1: a start at or above End pushes End to Start plus
@@ -334,7 +336,7 @@ namespace Race2
             else if (sender == Timer2EndValue || sender == Timer2EndUnit)
             {
                 var result = await DisplayActionSheet("Timer 2 end speed:", null, null, "10", "20", "30", "40", "50", "60", "70", "80", "90", "100", "110", "120", "130", "140", "150", "160", "170", "180", "190", "200", "210", "220", "230", "240", "250", "260", "270", "280", "290", "300", "310", "320", "330", "340", "350");
-                Application.Current.Properties["Timer2End"] = result;
+                Application.Current.Properties["Timer2End"] = result ?? Application.Current.Properties["Timer2End"];
                 int end = Int32.Parse((string)Application.Current.Properties["Timer2End"]);
                 int start = Int32.Parse((string)Application.Current.Properties["Timer2Start"]);
                 // Same as timer 1: End at or below Start pulls Start down to End minus 10, except
@@ -349,7 +351,7 @@ namespace Race2
             else if (sender == Timer2DistanceValue || sender == Timer2DistanceUnit)
             {
                 var result = await DisplayActionSheet("Timer 2 distance:", null, null, "0.1", "0.2", "0.3", "0.4", "0.5", "0.6", "0.7", "0.8", "0.9", "1.0", "1.1", "1.2", "1.3", "1.4", "1.5", "1.6", "1.7", "1.8", "1.9", "2.0");
-                Application.Current.Properties["Timer2Distance"] = result;
+                Application.Current.Properties["Timer2Distance"] = result ?? Application.Current.Properties["Timer2Distance"];
 
                 SetTimer2Views();
             }
@@ -558,12 +560,13 @@ namespace Race2
 
                     //filename
                     string dateTimeString = DateTime.Now.ToShortDateString() + "_" + DateTime.Now.ToLongTimeString();
-                    // The short date and long time strings depend on the device culture. Spaces
-                    // and slashes are replaced because a slash would act as a directory separator
-                    // inside the file name. For example, "3/14/2021 10:05:00 AM" becomes
-                    // "3-14-2021_10:05:00_AM".
+                    // The short date and long time strings depend on the device culture. Spaces,
+                    // slashes and colons are replaced because a slash would act as a directory
+                    // separator inside the file name and public storage rejects a colon. For
+                    // example, "3/14/2021 10:05:00 AM" becomes "3-14-2021_10-05-00_AM".
                     dateTimeString = dateTimeString.Replace(' ', '_');
                     dateTimeString = dateTimeString.Replace('/', '-');
+                    dateTimeString = dateTimeString.Replace(':', '-');
                     var localFilename = "GPSRaceTimer_Backup_" + dateTimeString + ".csv";
                     try
                     {

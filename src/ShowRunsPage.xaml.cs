@@ -18,11 +18,12 @@ namespace Race2
 
             App.Highlight = 2;
 
-            // Both handlers are needed. Clearing SelectedItem fires ItemSelected again with null,
-            // and the null checks stop that second event from pushing a page twice.
+            // A row tap raises ItemSelected, the cell's Tapped and ItemTapped in turn. Only the
+            // first of them, while this page is still on top, pushes the details page. Clearing
+            // SelectedItem fires ItemSelected again with null, which the null checks skip.
             RunList.ItemTapped += async (sender, e) =>
             {
-                if (e.Item != null)
+                if (e.Item != null && Navigation.NavigationStack.Last() == this)
                 {
                     App.LastRun = (Run)e.Item;
                     ((ListView)sender).SelectedItem = null; //de-select the row
@@ -32,7 +33,7 @@ namespace Race2
 
             RunList.ItemSelected += async (sender, e) =>
             {
-                if (e.SelectedItem != null)
+                if (e.SelectedItem != null && Navigation.NavigationStack.Last() == this)
                 {
                     App.LastRun = (Run)e.SelectedItem;
                     ((ListView)sender).SelectedItem = null; //de-select the row
@@ -74,14 +75,16 @@ namespace Race2
             }
 
             // The posts are queued one per run, in order. The list therefore fills newest first.
-            // Records is bound to the ListView, so it is only changed on the main thread.
+            // Records is bound to the ListView, so it is only changed on the main thread. The
+            // posts fill this appearance's collection, not one that a later appearance binds.
+            ObservableCollection<Run> records = this.Records;
             Task.Run(async () =>
             {
                 foreach (Run run in runs)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Records.Add(PrepareRunForDisplaying(run));
+                        records.Add(PrepareRunForDisplaying(run));
 
                     });
                 }
@@ -288,6 +291,10 @@ namespace Race2
         {
 
             ViewCell entity = (ViewCell)sender;
+            if (Navigation.NavigationStack.Last() != this)
+            {
+                return;
+            }
 
             Run aRun = App.database.GetItems<Run>().Where(Run => Run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
 

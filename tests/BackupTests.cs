@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -35,15 +36,17 @@ namespace Race2.Tests
         }
 
         /// <summary>
-        /// Import, Continue, and the status text once the import has ended.
+        /// Import, Continue, and the status text once the import has ended and, if asked, some
+        /// time has passed.
         /// </summary>
-        private static string Import(AppHost host, SettingsPage page)
+        private static string Import(AppHost host, SettingsPage page, int waitMilliseconds = 0)
         {
             host.Tap(AppHost.View<View>(page, "ImportLabel"));
             var popup = (ImportPopup)PopupNavigation.PopupStack.Single();
             host.Press(AppHost.View<Button>(popup, "ButtonContinue"));
             var ok = AppHost.View<Button>(popup, "ButtonOK");
             host.WaitFor(() => ok.IsVisible);
+            Thread.Sleep(waitMilliseconds);
             string status = host.Invoke(() => AppHost.View<Label>(popup, "Status").Text);
             host.Press(ok);
             Assert.Empty(PopupNavigation.PopupStack);
@@ -60,6 +63,7 @@ namespace Race2.Tests
                 var result = (ExportResultPopup)PopupNavigation.PopupStack.Single();
                 string file = Directory.GetFiles(Path.Combine(host.PublicFolder, "GPSRaceTimer")).Single();
                 Assert.StartsWith("GPSRaceTimer_Backup_", Path.GetFileName(file));
+                Assert.DoesNotContain(":", Path.GetFileName(file));
                 Assert.Equal("Runs sucessfully exported!", host.Invoke(() => AppHost.View<Label>(result, "ResultSummary").Text));
                 Assert.Contains(Path.GetFileName(file), host.Invoke(() => AppHost.View<Label>(result, "Hint").Text));
                 host.Press(AppHost.View<Button>(result, "ButtonOK"));
@@ -117,6 +121,10 @@ namespace Race2.Tests
                 host.Tap(AppHost.View<View>(page, "ImportLabel"));
                 host.Press(AppHost.View<Button>(PopupNavigation.PopupStack.Single(), "ButtonCancel"));
                 Assert.Empty(PopupNavigation.PopupStack);
+
+                // A search that fails keeps its message: the running animation has stopped.
+                Directory.Delete(host.PublicFolder);
+                Assert.StartsWith("Import of backup files failed.", Import(host, page, 1200));
             }
         }
 

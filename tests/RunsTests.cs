@@ -126,10 +126,17 @@ namespace Race2.Tests
                 Assert.Equal("98", Text("Timer2EndDistanceValue"));
                 Assert.Equal("ft", Text("Timer2EndDistanceUnit"));
 
-                // Back returns to the list.
+                // Back returns to the list, filled anew; a tap on the row opens the run once.
                 host.Invoke(() => App.main.SendBackButtonPressed());
                 Assert.IsType<ShowRunsPage>(host.CurrentPage);
-                TapRun(host, runsPage, 0);
+                host.WaitFor(() => runsPage.Records.Count == 1);
+                host.Invoke(() =>
+                {
+                    var list = AppHost.View<ListView>(runsPage, "RunList");
+                    ((IListViewController)list).NotifyRowTapped(0, ((ITemplatedItemsView<Cell>)list).TemplatedItems[0]);
+                });
+                host.WaitFor(() => host.CurrentPage is ShowRunDetailsPage);
+                Assert.Equal(2, host.Invoke(() => App.main.Detail.Navigation.NavigationStack.Count));
                 page = host.CurrentPage;
 
                 // Tapping the name renames the run: it is updated, not added.

@@ -94,6 +94,12 @@ namespace Race2.Tests
                 Assert.Equal("40", host.Property("Timer1Start"));
                 Assert.Equal("40", Text(host, page, "Timer1StartValue"));
                 Assert.Equal("50", Text(host, page, "Timer1EndValue"));
+
+                // A sheet dismissed without a choice keeps the stored value.
+                Choose(host, page, "Timer1StartValue", null);
+                Choose(host, page, "Timer1EndValue", null);
+                Assert.Equal("40", host.Property("Timer1Start"));
+                Assert.Equal("50", host.Property("Timer1End"));
             }
         }
 
@@ -107,6 +113,7 @@ namespace Race2.Tests
                 Choose(host, page, "Timer1StartValue", "30");
                 Choose(host, page, "Timer2DistanceRangeValue", "User defined");
                 Choose(host, page, "Timer2DistanceValue", "1.0");
+                Choose(host, page, "Timer2DistanceValue", null);
                 Assert.True(Visible(host, page, "Timer2DistanceLayout"));
 
                 Choose(host, page, "UnitValue", "Kilometer");
