@@ -95,7 +95,7 @@ namespace Race2
                     //Note: This is dirty. We assume that the current Detail page
                     //will be the MainPage... we push the current navigaion with without
                     //animation to make it look better.
-                    await ((FlyoutPage)App.main).Detail.Navigation.PushAsync(new ShowRunDetailsPage(), false);
+                    await App.main.Detail.Navigation.PushAsync(new ShowRunDetailsPage(), false);
                 }
                 else
                 {

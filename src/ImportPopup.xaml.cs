@@ -219,8 +219,7 @@ namespace Race2
 
             foreach (string folder in Directory.GetDirectories(path))
             {
-                List<string> files2 = GetFiles(folder, searchPattern);
-                files.AddRange(files2);
+                files.AddRange(GetFiles(folder, searchPattern));
             }
 
             return files;

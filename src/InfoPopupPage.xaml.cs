@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 
 namespace Race2
@@ -21,7 +22,7 @@ namespace Race2
         {
             // The sender check ignores taps from any other view this handler might be attached to;
             // only the X label closes the popup.
-            if (s == CloseButton) await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation);
+            if (s == CloseButton) await Navigation.PopPopupAsync();
         }
 
     }

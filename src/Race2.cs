@@ -41,9 +41,8 @@ namespace Race2
                 return false;
             else
             {
-                double dKM = (double)value;
                 // Inverse of Convert, so 0.25 gives back 402.336 metres.
-                return dKM * 1609.344;
+                return (double)value * 1609.344;
             }
         }
     }
@@ -68,11 +67,9 @@ namespace Race2
                 return false;           
             else
             {
-                double kmh = (double)value;
-
                 // Inverse of Convert. Dividing by the same factor makes a round trip return the
                 // input.
-                return kmh / 2.237;
+                return (double)value / 2.237;
             }
         }
     }

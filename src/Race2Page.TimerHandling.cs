@@ -56,23 +56,23 @@ namespace Race2
                             // EndDistance is in whole metres. The standard drag distances get a
                             // fixed label that already includes its unit, so the separate unit
                             // label is hidden. OnReset shows it again.
-                            case (int)1609:
+                            case 1609:
                                 Timer1Distance.Text = "1 mi";
                                 Timer1DistanceUnit.IsVisible = false;
                                 break;
-                            case (int)805:
+                            case 805:
                                 Timer1Distance.Text = "1/2 mi";
                                 Timer1DistanceUnit.IsVisible = false;
                                 break;
-                            case (int)402:
+                            case 402:
                                 Timer1Distance.Text = "1/4 mi";
                                 Timer1DistanceUnit.IsVisible = false;
                                 break;
-                            case (int)201:
+                            case 201:
                                 Timer1Distance.Text = "1/8 mi";
                                 Timer1DistanceUnit.IsVisible = false;
                                 break;
-                            case (int)18:
+                            case 18:
                                 Timer1Distance.Text = "60 ft";
                                 Timer1DistanceUnit.IsVisible = false;
                                 break;
@@ -126,23 +126,23 @@ namespace Race2
                         {
                             switch (Timer2.EndDistance)
                             {
-                                case (int)1609:
+                                case 1609:
                                     Timer2Distance.Text = "1 mi";
                                     Timer2DistanceUnit.IsVisible = false;
                                     break;
-                                case (int)805:
+                                case 805:
                                     Timer2Distance.Text = "1/2 mi";
                                     Timer2DistanceUnit.IsVisible = false;
                                     break;
-                                case (int)402:
+                                case 402:
                                     Timer2Distance.Text = "1/4 mi";
                                     Timer2DistanceUnit.IsVisible = false;
                                     break;
-                                case (int)201:
+                                case 201:
                                     Timer2Distance.Text = "1/8 mi";
                                     Timer2DistanceUnit.IsVisible = false;
                                     break;
-                                case (int)18:
+                                case 18:
                                     Timer2Distance.Text = "60 ft";
                                     Timer2DistanceUnit.IsVisible = false;
                                     break;
@@ -166,7 +166,7 @@ namespace Race2
             // Distance is only accumulated while the timer runs, so the checks below see the
             // distance updated from this fix.
             if (Stoptimer.IsRunning())
-                Stoptimer.GpsUpdate((double)position.Accuracy, position.Latitude, position.Longitude);
+                Stoptimer.GpsUpdate(position.Accuracy, position.Latitude, position.Longitude);
 
             // This is only reached once the driven distance has reached EndDistance, so distleft
             // is zero or negative and timeleft measures the overshoot past the target in seconds.
@@ -187,10 +187,7 @@ namespace Race2
                     }
                     else
                     {
-                        if (currentSpeed < lastSpeed)
-                            acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
-                        else
-                            acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
+                        acc = (currentSpeed - lastSpeed) / 3.6 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
                         timeleft = (currentSpeed / 3.6 - Math.Sqrt(currentSpeed / 3.6 * (currentSpeed / 3.6) + 4 * (acc / 2) * distleft)) / acc;
                         realTopSpeed = currentSpeed - acc * timeleft * 3.6;
                     }
@@ -205,10 +202,7 @@ namespace Race2
                     }
                     else
                     {
-                        if (currentSpeed < lastSpeed)
-                            acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
-                        else
-                            acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
+                        acc = (currentSpeed - lastSpeed) / 2.23694 / ((clock.ElapsedMilliseconds - lastClockMilliseconds) / 1000.0);
                         timeleft = (currentSpeed / 2.23694 - Math.Sqrt(currentSpeed / 2.23694 * (currentSpeed / 2.23694) + 4 * (acc / 2) * distleft)) / acc;
                         realTopSpeed = currentSpeed - acc * timeleft * 2.23694;
                     }

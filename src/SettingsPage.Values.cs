@@ -114,7 +114,7 @@ namespace Race2
                     {
                         int start, end;
                         start = int.Parse((string)Application.Current.Properties["Timer1Start"]);
-                        end = int.Parse((string)Application.Current.Properties["Timer1End"]);;
+                        end = int.Parse((string)Application.Current.Properties["Timer1End"]);
                         // These are the miles presets. Any other pair falls through to the custom
                         // rows below.
                         if (start == 0 && end == 60)
@@ -265,7 +265,7 @@ namespace Race2
                         {
                             int start, end;
                             start = int.Parse((string)Application.Current.Properties["Timer2Start"]);
-                            end = int.Parse((string)Application.Current.Properties["Timer2End"]); ;
+                            end = int.Parse((string)Application.Current.Properties["Timer2End"]);
                             if (start == 0 && end == 60)
                             {
                                 Timer2RangeValue.Text = "0 - 60";

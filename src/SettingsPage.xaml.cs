@@ -533,30 +533,30 @@ namespace Race2
                 // file is never written and no result popup is shown in that case.
                 if (App.database.GetItems<Run>().OrderByDescending(run => run.RaceUtcDateTime).Count() > 0) //export only if there is at least one run
                 {
-                    List<String> tmpList = new List<string>();
+                    List<String> backupLines = new List<string>();
                     // The header names twenty-one semicolon-separated columns. Each data row must
                     // be the run's ToString output followed by one hash column, so the run's text
                     // form has to keep this column order and must not contain extra semicolons.
-                    tmpList.Add("ID;RaceUtcDateTime;Unit;Name;Type1;StartSpeed1;EndSpeed1;EndDistance1;StartAltitude1;EndAltitude1;Time1;GpsAccuracy1;Type2;StartSpeed2;EndSpeed2;EndDistance2;StartAltitude2;EndAltitude2;Time2;GpsAccuracy2;Hash");
+                    backupLines.Add("ID;RaceUtcDateTime;Unit;Name;Type1;StartSpeed1;EndSpeed1;EndDistance1;StartAltitude1;EndAltitude1;Time1;GpsAccuracy1;Type2;StartSpeed2;EndSpeed2;EndDistance2;StartAltitude2;EndAltitude2;Time2;GpsAccuracy2;Hash");
                     foreach (var item in App.database.GetItems<Run>().OrderByDescending(run => run.RaceUtcDateTime))
                     {
-                        string tmp = item.ToString();
+                        string row = item.ToString();
                         // The hash covers the row text plus the fixed suffix "ImportExport",
                         // encoded as ASCII. Any check of these rows has to rebuild exactly the
                         // same bytes, including this suffix and this encoding, or every row will
                         // fail to match. Non-ASCII characters in a run name are encoded as '?'
                         // before hashing.
-                        var buffer = System.Text.Encoding.ASCII.GetBytes(tmp + "ImportExport");
+                        var buffer = System.Text.Encoding.ASCII.GetBytes(row + "ImportExport");
                         var md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                         var hash = md5.ComputeHash(buffer);
                         // The hash is appended as the last column, after the row text it was
                         // computed from. Changing the separator or the order here changes what a
                         // reader has to split off before recomputing the hash.
-                        tmpList.Add(tmp + ";" + ByteArrayToString(hash));
+                        backupLines.Add(row + ";" + ByteArrayToString(hash));
                     }
                     // The version marker is the last line of the file, after all the rows.
                     // Whatever reads the file must treat this line as a trailer and not as a run.
-                    tmpList.Add("version=1.0"); //GPSRaceTimer version
+                    backupLines.Add("version=1.0"); //GPSRaceTimer version
 
                     //filename
                     string dateTimeString = DateTime.Now.ToShortDateString() + "_" + DateTime.Now.ToLongTimeString();
@@ -575,7 +575,7 @@ namespace Race2
                             // AppendAllLines adds to the end of an existing file with the same
                             // name. The timestamp in the name keeps a second export in the same
                             // second from being the only case that could merge two backups.
-                            File.AppendAllLines(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), localFilename), tmpList);
+                            File.AppendAllLines(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), localFilename), backupLines);
                             await Navigation.PushPopupAsync(new ExportResultPopup("iOS", true, localFilename, null));
                         }
                         else //android
@@ -587,7 +587,7 @@ namespace Race2
                                 //file
                                 Directory.CreateDirectory(DependencyService.Get<IPathService>().getAndroidPublicExternalFolder() + "/GPSRaceTimer");
                                 var path = DependencyService.Get<IPathService>().getAndroidPublicExternalFolder() + "/GPSRaceTimer";
-                                File.AppendAllLines(Path.Combine(path, localFilename), tmpList);
+                                File.AppendAllLines(Path.Combine(path, localFilename), backupLines);
                                 await Navigation.PushPopupAsync(new ExportResultPopup("Android", true, localFilename, path));
                             }
                         }

@@ -97,14 +97,14 @@ namespace Race2
 						{
 							// Invariant culture keeps the decimal point fixed regardless of device
 							// locale, unlike the other numbers on this page: 1500 gives "1.5".
-							Distance1Value.Text = (Math.Round(((double)App.LastRun.EndDistance1 / 1000), 1)).ToString(CultureInfo.InvariantCulture);
+							Distance1Value.Text = (Math.Round((App.LastRun.EndDistance1 / 1000), 1)).ToString(CultureInfo.InvariantCulture);
 							DistanceUnit1Value.Text = "km";
 						}
 						else
 						{
 							// 1609.34 converts the stored distance to miles, rounded to one place:
 							// 3000 gives "1.9".
-							Distance1Value.Text = (Math.Round(((double)App.LastRun.EndDistance1 / 1609.34), 1)).ToString(CultureInfo.InvariantCulture);
+							Distance1Value.Text = (Math.Round((App.LastRun.EndDistance1 / 1609.34), 1)).ToString(CultureInfo.InvariantCulture);
 							DistanceUnit1Value.Text = "mi";
 						}
 						break;
@@ -205,12 +205,12 @@ namespace Race2
 					default:
 						if (App.LastRun.Unit == Unit.kmh)
 						{
-							Distance2Value.Text = (Math.Round(((double)App.LastRun.EndDistance2 / 1000), 1)).ToString(CultureInfo.InvariantCulture);
+							Distance2Value.Text = (Math.Round((App.LastRun.EndDistance2 / 1000), 1)).ToString(CultureInfo.InvariantCulture);
 							DistanceUnit2Value.Text = "km";
 						}
 						else
 						{
-							Distance2Value.Text = (Math.Round(((double)App.LastRun.EndDistance2 / 1609.34), 1)).ToString(CultureInfo.InvariantCulture);
+							Distance2Value.Text = (Math.Round((App.LastRun.EndDistance2 / 1609.34), 1)).ToString(CultureInfo.InvariantCulture);
 							DistanceUnit2Value.Text = "mi";
 						}
 						break;

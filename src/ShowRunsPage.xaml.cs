@@ -99,20 +99,19 @@ namespace Race2
         /// 0.1 s counts as not measured. If neither time is above 0.1 s, DisplayTimer keeps
         /// whatever it held.
         /// </summary>
-        private Run PrepareRunForDisplaying(Run p_run)
+        private Run PrepareRunForDisplaying(Run run)
         {
-            Run run = p_run;
-            String TimeUnit = "km/h";
+            String SpeedUnit = "km/h";
             String DistanceUnit = "km";
 
             if(run.Unit == Unit.kmh)
             {
-                TimeUnit = "km/h";
+                SpeedUnit = "km/h";
                 DistanceUnit = "km";
             }
             else
             {
-                TimeUnit = "mph";
+                SpeedUnit = "mph";
                 DistanceUnit = "mi";
             }
 
@@ -126,7 +125,7 @@ namespace Race2
                 {
                     // Times are rounded to one decimal and always use a dot, so 4.26 s shows as
                     // "4.3s". When both times are present, a newline separates the two lines.
-                    run.DisplayTimer = run.StartSpeed1.ToString() + " - " + run.EndSpeed1.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time1, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s\n";
+                    run.DisplayTimer = run.StartSpeed1.ToString() + " - " + run.EndSpeed1.ToString() + " " + SpeedUnit + ": " + Math.Round(run.Time1, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s\n";
                 }
                 else
                 {
@@ -164,7 +163,7 @@ namespace Race2
 
                 if (run.Type2 == Type.Speed)
                 {
-                    run.DisplayTimer = run.DisplayTimer + run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
+                    run.DisplayTimer = run.DisplayTimer + run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + SpeedUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
                 else
                 {
@@ -197,7 +196,7 @@ namespace Race2
             {
                 if (run.Type1 == Type.Speed)
                 {
-                    run.DisplayTimer = run.StartSpeed1.ToString() + " - " + run.EndSpeed1.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time1, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
+                    run.DisplayTimer = run.StartSpeed1.ToString() + " - " + run.EndSpeed1.ToString() + " " + SpeedUnit + ": " + Math.Round(run.Time1, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
                 else
                 {
@@ -230,7 +229,7 @@ namespace Race2
             {
                 if (run.Type2 == Type.Speed)
                 {
-                    run.DisplayTimer = run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + TimeUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
+                    run.DisplayTimer = run.StartSpeed2.ToString() + " - " + run.EndSpeed2.ToString() + " " + SpeedUnit + ": " + Math.Round(run.Time2, 1).ToString("#####0.0", CultureInfo.InvariantCulture) + "s";
                 }
                 else
                 {
@@ -270,9 +269,7 @@ namespace Race2
 
             // ClassId carries the run ID as text through the binding. ElementAt(0) throws if no
             // stored run has that ID.
-            Run aRun = App.database.GetItems<Run>().Where(Run => Run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
-
-            App.LastRun = aRun;
+            App.LastRun = App.database.GetItems<Run>().Where(run => run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
             await Navigation.PushAsync(new ShowRunDetailsPage(), false);
         }
 
@@ -281,9 +278,7 @@ namespace Race2
 
             Label entity = (Label)sender;
 
-            Run aRun = App.database.GetItems<Run>().Where(Run => Run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
-
-            App.LastRun = aRun;
+            App.LastRun = App.database.GetItems<Run>().Where(run => run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
             await Navigation.PushAsync(new ShowRunDetailsPage(), false);
         }
 
@@ -296,9 +291,7 @@ namespace Race2
                 return;
             }
 
-            Run aRun = App.database.GetItems<Run>().Where(Run => Run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
-
-            App.LastRun = aRun;
+            App.LastRun = App.database.GetItems<Run>().Where(run => run.ID.Equals(Int32.Parse(entity.ClassId))).ElementAt(0);
             await Navigation.PushAsync(new ShowRunDetailsPage(), false);
 
         }
@@ -309,7 +302,7 @@ namespace Race2
             // The toolbar button toggles the search bar. Hiding it also brings back the unfiltered
             // list.
             if (this.RunList.Header == null)
-                this.RunList.Header = (View)SearchBar;
+                this.RunList.Header = SearchBar;
             else
             {
                 this.RunList.Header = null;
